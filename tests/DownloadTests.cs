@@ -82,7 +82,7 @@ namespace Tests
             try
             {
                 AppConfig.DownloadUrl = baseUrl;
-                FormRunner run = FormRunner.Run(new[] { "Download", "get=" + baseUrl + "one.txt", "get=" + baseUrl + "kept.txt", "get=" + binaryName, "get=" + baseUrl + "two.txt", "get=" + baseUrl + "missing.txt", "Finish" },
+                FormRunner run = FormRunner.Run(new[] { "Download", "get=" + baseUrl + "one.txt", "get=" + baseUrl + "kept.txt", "get=" + binaryName, "get=" + baseUrl + "two.txt", "get=" + baseUrl + "missing.txt", "get=" + binaryName + ".missing", "Finish" },
                     beforeClick: form => FormRunner.Field<TextBox>(form, "pathTextBox").Text = folder);
 
                 Assert.True(run.Completed, string.Join(",", run.Codes) + " asked " + string.Join(",", asked));
@@ -94,6 +94,8 @@ namespace Tests
                 Assert.Equal("local copy\n", File.ReadAllText(Path.Combine(folder, "kept.txt")));
                 Assert.DoesNotContain("kept.txt", asked);
                 Assert.Contains("missing.txt", asked);
+                Assert.Contains(binaryName + ".missing", asked);
+                Assert.False(File.Exists(Path.Combine(folder, binaryName + ".missing")));
                 Assert.DoesNotContain(110, run.Codes);
             }
             finally

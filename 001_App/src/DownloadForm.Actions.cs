@@ -184,7 +184,7 @@ namespace App
 
         /// <summary>
         /// Marks the entry being downloaded Completed, or Failed on an error or a cancel. A
-        /// downloaded string is saved to the entry's path first.
+        /// downloaded string is saved to the entry's path first; a failed download leaves no file.
         /// </summary>
         private void FinishDownload(bool succeeded, string text)
         {
@@ -202,6 +202,12 @@ namespace App
                         {
                             succeeded = false;
                         }
+                    }
+                    if (!succeeded && FileEntries[index].Description != "")
+                    {
+                        // A failed file download leaves an empty file behind, which the next run
+                        // would take for a finished one.
+                        File.Delete(FileEntries[index].Description);
                     }
                     FileEntries[index].Size = succeeded ? FileAction.Completed : FileAction.Failed;
                     break;
