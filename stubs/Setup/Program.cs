@@ -2,7 +2,7 @@
 // Uninstall.exe). It installs nothing: it records its arguments in setup.log in its working
 // directory; as setup it adds one Uninstall registry entry (DisplayName = the folder's name) for
 // each folder under its working directory, 200 ms apart, and as Uninstall.exe it removes them the
-// same way.
+// same way. It waits 200 ms before the first, so that a caller's first look comes before it.
 using System;
 using System.IO;
 using System.Reflection;
@@ -21,6 +21,7 @@ namespace Setup
             File.AppendAllText("setup.log", self + " " + string.Join(" ", args) + Environment.NewLine);
             string[] folders = Directory.GetDirectories(Directory.GetCurrentDirectory());
             Array.Sort(folders, StringComparer.Ordinal);
+            System.Threading.Thread.Sleep(200);
             foreach (string folder in folders)
             {
                 string name = Path.GetFileName(folder);
