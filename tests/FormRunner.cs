@@ -28,6 +28,12 @@ namespace Tests
         /// <summary>Called on the form's thread after each report, with its code.</summary>
         public Action<FormRunner, int> OnProgress;
 
+        /// <summary>Clicks one of the form's buttons, as a user does.</summary>
+        public void Click(string button)
+        {
+            typeof(Button).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Button>(Form, button), new object[] { EventArgs.Empty });
+        }
+
         public static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
@@ -145,8 +151,7 @@ namespace Tests
                 {
                     beforeClick(Form);
                 }
-                Button button = Field<Button>(Form, "downloadButton");
-                typeof(Button).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
+                Click("downloadButton");
             };
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = timeoutSeconds * 1000;
