@@ -37,5 +37,32 @@ namespace Tests
                 AppConfig.CurrentLanguage = before;
             }
         }
+
+        [Fact]
+        public void SettingsAreSavedBesideTheProgramAndLoadedBack()
+        {
+            string file = Path.Combine(Path.GetDirectoryName(typeof(AppConfig).Assembly.Location), "settings.xml");
+            int delay = AppConfig.RestartDelay;
+            List<List<FileEntry>> history = AppConfig.SelectionHistory;
+            try
+            {
+                AppConfig.RestartDelay = 3;
+                AppConfig.SelectionHistory = new List<List<FileEntry>> { new List<FileEntry> { new FileEntry("a", "b", "1.0") } };
+                AppConfig.Save();
+                AppConfig.RestartDelay = 10;
+                AppConfig.SelectionHistory = new List<List<FileEntry>>();
+
+                AppConfig.Load();
+
+                Assert.Equal(3, AppConfig.RestartDelay);
+                Assert.True(EntryHelper.AreEqual(new FileEntry("a", "b", "1.0"), AppConfig.SelectionHistory[0][0]));
+            }
+            finally
+            {
+                File.Delete(file);
+                AppConfig.RestartDelay = delay;
+                AppConfig.SelectionHistory = history;
+            }
+        }
     }
 }

@@ -19,12 +19,7 @@ namespace App
     {
         static AppConfig()
         {
-            CurrentLanguage = Language.Local;
-            RestartDelay = 10;
-            ReuseSelection = true;
-            SelectedEntries = new List<FileEntry>();
-            SelectionHistory = new List<List<FileEntry>>();
-            DownloadUrl = "http://localhost/";
+            Apply(new Settings());
         }
 
         public static Language CurrentLanguage { get; set; }
@@ -57,6 +52,11 @@ namespace App
             {
                 settings = (Settings)new XmlSerializer(typeof(Settings)).Deserialize(stream);
             }
+            Apply(settings);
+        }
+
+        private static void Apply(Settings settings)
+        {
             CurrentLanguage = settings.CurrentLanguage;
             RestartDelay = settings.RestartDelay;
             ReuseSelection = settings.ReuseSelection;
