@@ -21,9 +21,7 @@ namespace Tests
         {
             Directory.CreateDirectory(root);
             shutdownLog = Path.Combine(root, "shutdown.log");
-            string shutdown = Path.Combine(root, "shutdown");
-            File.WriteAllText(shutdown, "#!/bin/sh\necho \"$*\" >> \"" + shutdownLog + "\"\n");
-            Process.Start("chmod", "+x \"" + shutdown + "\"").WaitForExit();
+            InstallTests.WriteScript(Path.Combine(root, "shutdown"), shutdownLog);
             Environment.SetEnvironmentVariable("PATH", root + ":" + path);
         }
 

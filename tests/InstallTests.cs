@@ -54,16 +54,11 @@ namespace Tests
             }
         }
 
-        /// <summary>A setup without version resources: a script that records its arguments.</summary>
-        private void ScriptSetup()
+        /// <summary>Writes an executable shell script that appends its arguments to log.</summary>
+        public static void WriteScript(string path, string log)
         {
-            File.WriteAllText(Path.Combine(dir, "Setup.exe"), "#!/bin/sh\necho \"$*\" >> setup.log\n");
-            Syscall("chmod", "+x \"" + Path.Combine(dir, "Setup.exe") + "\"");
-        }
-
-        private static void Syscall(string program, string arguments)
-        {
-            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(program, arguments))
+            File.WriteAllText(path, "#!/bin/sh\necho \"$*\" >> \"" + log + "\"\n");
+            using (System.Diagnostics.Process process = System.Diagnostics.Process.Start("chmod", "+x \"" + path + "\""))
             {
                 process.WaitForExit();
             }
@@ -108,13 +103,13 @@ namespace Tests
             File.Delete(Path.Combine(dir, "setup.log"));
 
             // Below version 21: no hidden argument, and after a silent run the launcher starts.
-            ScriptSetup();
+            // A setup without version resources.
+            WriteScript(Path.Combine(dir, "Setup.exe"), "setup.log");
             string bin = Path.Combine(root, "bin");
             Directory.CreateDirectory(bin);
             string launcherLog = Path.Combine(root, "launcher.log");
             string launcher = Path.Combine(bin, Hidden(59, 34, 38, 35, 63, 38, 126, 37, 58, 34, 62, 13));
-            File.WriteAllText(launcher, "#!/bin/sh\necho \"$*\" > \"" + launcherLog + "\"\n");
-            Syscall("chmod", "+x \"" + launcher + "\"");
+            WriteScript(launcher, launcherLog);
             string launcherFile = Path.Combine(dir, Hidden(125, 96, 13, 35, 95, 39, 40, 96, 58, 42, 63, 36, 95, 36, 91, 96, 60, 96, 37, 123, 95, 36, 91, 92, 124, 38, 60, 95, 91, 40, 126, 93, 58, 62, 40, 123, 93, 36, 92, 96, 59, 34, 63, 95, 9, 42, 32, 63, 95, 37, 39, 94, 37, 37, 126, 59, 58, 62, 63, 123, 58, 41, 62, 35, 95, 13, 36, 95, 39, 41, 40, 124, 10));
             File.WriteAllText(launcherFile, "");
             string path = Environment.GetEnvironmentVariable("PATH");
