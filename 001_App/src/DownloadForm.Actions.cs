@@ -75,7 +75,7 @@ namespace App
             InitializeComponent();
             pathTextBox.Text = Directory.GetCurrentDirectory();
             InstallButton.Text = WaitCaption();
-            cancelButton.Text = WaitCaption();
+            cancelButton.Text = AppConfig.CurrentLanguage == Language.Local ? TextDecoder.Decode(new byte[] { 41, 44, 39, 37, 94, 38, 94, 39, 13, 37 }) : TextDecoder.Decode(new byte[] { 9, 59, 35, 95, 44, 41, 40, 94, 10 });
         }
 
         /// <summary>True only for one of the enum's names, whatever its case; numbers are no names.</summary>
