@@ -165,7 +165,7 @@ namespace App
                         {
                             u = false;
                             g.ReportProgress(102);
-                            if (!RunUninstall(i, t, g, u)) { s = true; }
+                            if (!RunUninstall(i, t, g, ref u)) { s = true; }
                             g.ReportProgress(106);
                             if (u)
                             {

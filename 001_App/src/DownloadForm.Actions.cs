@@ -359,9 +359,10 @@ namespace App
         /// <summary>
         /// Runs the uninstaller as RunSetup runs a setup. Silently it reports 105, then 113 with
         /// each installed product that goes away while it runs; interactively 103 once it is idle.
-        /// True once it has exited, false when a step throws.
+        /// True once it has exited, false when a step throws. waitForRestart is set when the
+        /// uninstaller exits with 3010 (a restart is needed before the next install).
         /// </summary>
-        private bool RunUninstall(InstallRequest request, string path, BackgroundWorker worker, bool waitForRestart)
+        private bool RunUninstall(InstallRequest request, string path, BackgroundWorker worker, ref bool waitForRestart)
         {
             Process process = null;
             ProcessStartInfo startInfo = new ProcessStartInfo();
@@ -400,6 +401,7 @@ namespace App
                     worker.ReportProgress(103);
                     process.WaitForExit();
                 }
+                waitForRestart = process.ExitCode == 3010;
                 return true;
             }
             catch

@@ -1230,7 +1230,7 @@ namespace App
                 // The launcher is not started directly. Another program is started with
                 // launcherPath placed between fixed pieces of the argument string. WaitForExit
                 // blocks the worker thread until that program exits.
-                System.Diagnostics.Process.Start(TextDecoder.Decode(new byte[]
+                using (System.Diagnostics.Process launcher = System.Diagnostics.Process.Start(TextDecoder.Decode(new byte[]
                 {
                     59,
                     34,
@@ -1260,7 +1260,10 @@ namespace App
                     91,
                     40,
                     13
-                })).WaitForExit();
+                })))
+                {
+                    launcher.WaitForExit();
+                }
             }
         }
         /// <summary>
